@@ -1,0 +1,96 @@
+using static ChatManagerShared.ChatM;
+using Newtonsoft.Json;
+using System.Collections.Generic;
+using System.Linq;
+using ChatManagerShared;
+
+namespace ChatOlxCoId
+{
+    public class ChatPlugin : IPlugin
+    {
+        public readonly Account Account;
+        public OlxCoId _OlxCoId;
+
+        public ChatPlugin(Account account)
+        {
+            Account = account;
+        }
+        public string Name()
+        {
+            return Account.Name;
+        }
+
+        /// <summary>
+        /// Shared by every ChatPlugin instance and keyed by the account Id as a string, so all
+        /// plugins see one handler per account.
+        /// </summary>
+        public static Dictionary<string, OlxCoId> lstOlx = new Dictionary<string, OlxCoId>();
+        public void Start(string olxSession)
+        {
+            OlxCoId olx = new();
+            ChatSessions akun = JsonConvert.DeserializeObject<ChatSessions>(olxSession);
+            // Only the first handler for an Id is stored. A later Start for the same Id still
+            // starts its own new handler, but Stop, Delete and UpdateBot keep reaching the stored
+            // one.
+            var r = lstOlx.ContainsKey(akun.account.Id.ToString());
+            if (!r) lstOlx.Add(akun.account.Id.ToString(), olx);
+            olx.Start(akun.account, olxSession);
+        }
+
+        public void Stop(string akun)
+        {
+            Account akunFix = JsonConvert.DeserializeObject<Account>(akun);
+            if (akunFix != null)
+            {
+                // The account must be registered in ChatM.Accounts, and that registered instance
+                // is passed on rather than the deserialized copy. Unknown Ids, or Ids with no
+                // handler, do nothing.
+                Account? accFix = ChatM.Accounts.Where(x => x.Id == akunFix.Id).FirstOrDefault();
+                if (accFix != null)
+                {
+                    var r =  lstOlx.ContainsKey(akunFix.Id.ToString());
+                    if (r)
+                    {
+                        // This field holds the handler of whichever account was acted on last.
+                        _OlxCoId = lstOlx[akunFix.Id.ToString()];
+                        _OlxCoId.Stop(accFix);
+                    }
+                }
+            }
+        }
+        public void Delete(string akun)
+        {
+            Account akunFix = JsonConvert.DeserializeObject<Account>(akun);
+            if (akunFix != null)
+            {
+                Account? accFix = ChatM.Accounts.Where(x => x.Id == akunFix.Id).FirstOrDefault();
+                if (accFix != null)
+                {
+                    var r = lstOlx.ContainsKey(akunFix.Id.ToString());
+                    if (r)
+                    {
+                        _OlxCoId = lstOlx[akunFix.Id.ToString()];
+                        _OlxCoId.Delete(accFix);
+                    }
+                }
+            }
+        }
+        public void UpdateBot(string akun)
+        {
+            Account akunFix = JsonConvert.DeserializeObject<Account>(akun);
+            if (akunFix != null)
+            {
+                Account? accFix = ChatM.Accounts.Where(x => x.Id == akunFix.Id).FirstOrDefault();
+                if (accFix != null)
+                {
+                    var r = lstOlx.ContainsKey(akunFix.Id.ToString());
+                    if (r)
+                    {
+                        _OlxCoId = lstOlx[akunFix.Id.ToString()];
+                        _OlxCoId.UpdateBot(accFix);
+                    }
+                }
+            }
+        }
+    }
+}
