@@ -105,4 +105,36 @@ namespace ChatOlxCoId
         [JsonProperty("@xmlns")]
         public string? xmlns { get; set; }
     }
+
+    /// <summary>
+    /// The attributes of SendTextExtras under the same JSON names, so incoming extras can be sent
+    /// back as they came.
+    /// </summary>
+    public class RecieveFromMeExtras
+    {
+        [JsonProperty("@itemId")]
+        public string? itemId { get; set; }
+        [JsonProperty("@categoryId")]
+        public string? categoryId { get; set; }
+        [JsonProperty("@countryId")]
+        public string? countryId { get; set; }
+        [JsonProperty("@senderType")]
+        public string? senderType { get; set; }
+        [JsonProperty("@sellerId")]
+        public string? sellerId { get; set; }
+        [JsonProperty("@creation_source")]
+        public string? creation_source { get; set; }
+        [JsonProperty("@app_key")]
+        public string? app_key { get; set; }
+        [JsonProperty("@actionId")]
+        public string? actionId { get; set; }
+        [JsonProperty("@interventionId")]
+        public string? interventionId { get; set; }
+    }
+
+    public class RecieveFromMeText
+    {
+        [JsonProperty("@xmlns")]
+        public string? xmlns { get; set; }
+    }
 }
