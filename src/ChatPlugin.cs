@@ -29,11 +29,9 @@ namespace ChatOlxCoId
         {
             OlxCoId olx = new();
             ChatSessions akun = JsonConvert.DeserializeObject<ChatSessions>(olxSession);
-            // Only the first handler for an Id is stored. A later Start for the same Id still
-            // starts its own new handler, but Stop, Delete and UpdateBot keep reaching the stored
-            // one.
-            var r = lstOlx.ContainsKey(akun.account.Id.ToString());
-            if (!r) lstOlx.Add(akun.account.Id.ToString(), olx);
+            // The handler started last for an Id is the one stored, so Stop, Delete and UpdateBot
+            // reach the running one after a restart.
+            lstOlx[akun.account.Id.ToString()] = olx;
             olx.Start(akun.account, olxSession);
         }
 

@@ -162,6 +162,9 @@ namespace ChatOlxCoId.Tests
             ChatM.Accounts.RemoveAll(a => a.Id == 92);
             other.Stop("{\"Id\":92}");
             Assert.False(Until(() => server.Online("92@olx.co.id") == 0));
+            Start(90);
+            plugin.Stop("{\"Id\":90}");
+            Assert.True(Until(() => server.Online("90@olx.co.id") == 0));
         }
 
         [Fact]
