@@ -88,7 +88,11 @@ namespace OlxChatServer
                         r = await c.Socket.ReceiveAsync(buffer, default);
                         frame.Write(buffer, 0, r.Count);
                     } while (!r.EndOfMessage);
-                    if (r.MessageType == WebSocketMessageType.Close) break;
+                    if (r.MessageType == WebSocketMessageType.Close)
+                    {
+                        await c.Socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", default);
+                        break;
+                    }
                     Handle(c, XElement.Parse(Encoding.UTF8.GetString(frame.ToArray())));
                 }
             }
@@ -132,10 +136,10 @@ namespace OlxChatServer
                 case "message":
                     string to = x.Attribute("to")!.Value.Split('/')[0];
                     x.SetAttributeValue("from", c.FullJid);
-                    Console.WriteLine($"{c.FullJid} -> {to}: {x}");
                     string message = x.ToString(SaveOptions.DisableFormatting);
                     List<Connection> all;
                     lock (online) all = online.ToList();
+                    Console.WriteLine($"{c.FullJid} -> {to} ({all.Count(o => o.Jid == to)} online): {message}");
                     foreach (Connection o in all.Where(o => o.Jid == to))
                     {
                         Send(o, message);
