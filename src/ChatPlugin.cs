@@ -46,8 +46,7 @@ namespace ChatOlxCoId
                 Account? accFix = ChatM.Accounts.Where(x => x.Id == akunFix.Id).FirstOrDefault();
                 if (accFix != null)
                 {
-                    var r =  lstOlx.ContainsKey(akunFix.Id.ToString());
-                    if (r)
+                    if (lstOlx.ContainsKey(akunFix.Id.ToString()))
                     {
                         // This field holds the handler of whichever account was acted on last.
                         _OlxCoId = lstOlx[akunFix.Id.ToString()];
@@ -64,8 +63,7 @@ namespace ChatOlxCoId
                 Account? accFix = ChatM.Accounts.Where(x => x.Id == akunFix.Id).FirstOrDefault();
                 if (accFix != null)
                 {
-                    var r = lstOlx.ContainsKey(akunFix.Id.ToString());
-                    if (r)
+                    if (lstOlx.ContainsKey(akunFix.Id.ToString()))
                     {
                         _OlxCoId = lstOlx[akunFix.Id.ToString()];
                         _OlxCoId.Delete(accFix);
@@ -81,8 +79,7 @@ namespace ChatOlxCoId
                 Account? accFix = ChatM.Accounts.Where(x => x.Id == akunFix.Id).FirstOrDefault();
                 if (accFix != null)
                 {
-                    var r = lstOlx.ContainsKey(akunFix.Id.ToString());
-                    if (r)
+                    if (lstOlx.ContainsKey(akunFix.Id.ToString()))
                     {
                         _OlxCoId = lstOlx[akunFix.Id.ToString()];
                         _OlxCoId.UpdateBot(accFix);
